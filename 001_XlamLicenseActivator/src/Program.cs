@@ -1,0 +1,19 @@
+using System;
+
+namespace XlamLicenseActivator;
+
+static class Program
+{
+    /// <summary>
+    ///  The main entry point for the application.
+    /// </summary>
+    [STAThread]
+    static void Main()
+    {
+        // To customize application configuration such as set high DPI settings or default font,
+        // see https://aka.ms/applicationconfiguration.
+        ApplicationConfiguration.Initialize();
+        // Blocks until Form1 closes. STAThread is required for the clipboard and file dialogs.
+        Application.Run(new Form1());
+    }
+}
