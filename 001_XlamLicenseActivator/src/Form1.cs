@@ -234,7 +234,7 @@ namespace XlamLicenseActivator
         {
             string dir = Directory.GetCurrentDirectory();
 
-            XlamLicenseClient.Shared.RegisterComDll();
+            RegisterComDll(Path.Combine(dir, _registerDllFileName));
         }
     }
 }

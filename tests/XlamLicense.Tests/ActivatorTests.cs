@@ -45,4 +45,20 @@ public class ActivatorTests : ProfileTest
             dialog.Controls.OfType<Button>().Single(b => b.Text == "Open").PerformClick();
         });
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void RegisterRunsRegsvr32OnTheComHostInTheProgramsFolder(bool present)
+    {
+        var dir = NewFolder();
+        var dll = Path.Combine(dir, "XlamLicenseClient.comhost.dll");
+        if (present) File.WriteAllText(dll, "");
+        string error = null;
+        WithForm(form => Click(form, "btnRegisterDll"), box => error = MessageText(box), dir);
+        if (present)
+            Assert.Null(error);
+        else
+            Assert.Contains($"Библиотека: {dll}. Exit Code: 3", error);
+    }
 }

@@ -49,10 +49,13 @@ public abstract class ProfileTest
     /// <summary>
     /// Shows Form1 on an STA thread, as Program.Main does, and runs body on it. A modal window
     /// that opens meanwhile (message box, file dialog) is handed to onModal, which must close it.
+    /// The program runs in currentDir when one is given, as when started from that folder.
     /// </summary>
-    protected static void WithForm(Action<Form1> body, Action<Form> onModal = null)
+    protected static void WithForm(Action<Form1> body, Action<Form> onModal = null, string currentDir = null)
     {
         Exception failure = null;
+        var startDir = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = currentDir ?? startDir;
         var thread = new Thread(() =>
         {
             try
@@ -78,8 +81,16 @@ public abstract class ProfileTest
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         thread.Join();
+        Environment.CurrentDirectory = startDir;
         if (failure != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(failure).Throw();
     }
+
+    protected static string NewFolder() =>
+        Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+
+    /// <summary>The text of Mono's message box.</summary>
+    protected static string MessageText(Form box) =>
+        (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 
     protected static T Control<T>(Form1 form, string name) =>
         (T)typeof(Form1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
