@@ -9,6 +9,7 @@ namespace XlamLicenseActivator
         private System.Windows.Forms.Label lblStatus;
         private System.Windows.Forms.Button btnUpload;
         private System.Windows.Forms.Button btnRegisterDll;
+        private System.Windows.Forms.LinkLabel linkLabel1;
 
         protected override void Dispose(bool disposing)
         {
@@ -27,6 +28,7 @@ namespace XlamLicenseActivator
             lblStatus = new Label();
             btnUpload = new Button();
             btnRegisterDll = new Button();
+            linkLabel1 = new LinkLabel();
             SuspendLayout();
             // 
             // txtRegistrationKey
@@ -85,11 +87,23 @@ namespace XlamLicenseActivator
             btnRegisterDll.UseVisualStyleBackColor = true;
             btnRegisterDll.Click += btnRegisterDll_Click;
             // 
+            // linkLabel1
+            // 
+            linkLabel1.AutoSize = true;
+            linkLabel1.Location = new Point(34, 245);
+            linkLabel1.Name = "linkLabel1";
+            linkLabel1.Size = new Size(245, 20);
+            linkLabel1.TabIndex = 5;
+            linkLabel1.TabStop = true;
+            linkLabel1.Text = "Написать для получения лицензии";
+            linkLabel1.LinkClicked += linkLabel1_LinkClicked;
+            // 
             // Form1
             // 
             AutoScaleDimensions = new SizeF(8F, 20F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(800, 288);
+            Controls.Add(linkLabel1);
             Controls.Add(btnRegisterDll);
             Controls.Add(btnUpload);
             Controls.Add(lblStatus);

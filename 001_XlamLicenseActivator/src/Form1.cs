@@ -35,7 +35,8 @@ namespace XlamLicenseActivator
         }
 
         /// <summary>
-        /// Проверяет наличие надстройки в папке надстроек
+        /// Проверяет наличие надстройки в папке надстроек и, если её там нет, копирует её туда из
+        /// текущей папки
         /// </summary>
         private void CheckAndInstallAddin()
         {
@@ -47,6 +48,13 @@ namespace XlamLicenseActivator
             string currentDir = Directory.GetCurrentDirectory();
 
             bool installExists = File.Exists(addinsDir);
+            string sourcePath = Path.Combine(currentDir, _addinFileName);
+
+            if (!installExists && File.Exists(sourcePath))
+            {
+                Directory.CreateDirectory(addinsDir.Substring(0, addinsDir.Length - _addinFileName.Length));
+                File.Copy(sourcePath, addinsDir);
+            }
         }
 
 

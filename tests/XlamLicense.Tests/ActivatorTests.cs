@@ -61,4 +61,23 @@ public class ActivatorTests : ProfileTest
         else
             Assert.Contains($"Библиотека: {dll}. Exit Code: 3", error);
     }
+
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void StartInstallsTheAddinFromItsFolderUnlessInstalled(bool installed)
+    {
+        var addins = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Microsoft", "AddIns");
+        var installedAddin = Path.Combine(addins, "Statistics_QCA.xlam");
+        if (Directory.Exists(addins)) Directory.Delete(addins, true);
+        if (installed)
+        {
+            Directory.CreateDirectory(addins);
+            File.WriteAllText(installedAddin, "installed before");
+        }
+        var dir = NewFolder();
+        File.WriteAllText(Path.Combine(dir, "Statistics_QCA.xlam"), "shipped");
+        WithForm(form => { }, currentDir: dir);
+        Assert.Equal(installed ? "installed before" : "shipped", File.ReadAllText(installedAddin));
+    }
 }
