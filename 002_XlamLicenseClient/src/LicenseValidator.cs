@@ -31,6 +31,7 @@ namespace XlamLicenseClient
             try
             {
                 // Пишем ровно в тот же файл, что и Activator!
+                Directory.CreateDirectory(Shared.RoamingPath);
                 File.AppendAllText(Path.Combine(Shared.RoamingPath, "LicenseDebug.log"),
                     DateTime.Now.ToString("HH:mm:ss") + " | " + message + Environment.NewLine);
             }
