@@ -3,13 +3,14 @@
 using System;
 using XlamLicenseClient;
 
-if (args.Length != 1 || typeof(IServer).GetMethod(args[0]) == null)
+var member = args.Length == 1 ? typeof(IServer).GetMethod(args[0]) : null;
+if (member == null)
 {
     Console.WriteLine("Usage: XlamHost.exe Validate|LaunchActivator|Test|GetLicenseType|GetCustomerName|GetCustomerEmail");
     return 2;
 }
 IServer server = new LicenseValidator();
-var result = typeof(IServer).GetMethod(args[0]).Invoke(server, null);
+var result = member.Invoke(server, null);
 if (result != null)
     Console.WriteLine(result);
 return 0;

@@ -23,7 +23,7 @@ public class ActivatorTests : ProfileTest
     [InlineData("unverified licence", "Требуется повторная активация (лицензия истекла или недействительна).")]
     public void StatusShowsWhatTheValidatorComputes(string profile, string status)
     {
-        if (profile == "expired") SetTrialValue("InstallDate", DateTime.Now.AddDays(-8).ToString("yyyy-MM-dd HH:mm:ss"));
+        if (profile == "expired") SetInstallDate(DateTime.Now.AddDays(-8));
         if (profile == "tampered") SetTrialValue("TamperDetected", "True");
         if (profile == "unverified licence") WriteLicense(LicenseXml());
         WithForm(form => Assert.Equal(status, Status(form)));

@@ -25,9 +25,9 @@ public class ClientTests : ProfileTest
     public void LicenseTypeFollowsTheSevenDayTrialThenTheLicenceFile()
     {
         Assert.Equal("None", _server.GetLicenseType());
-        SetTrialValue("InstallDate", DateTime.Now.AddDays(-7).AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss"));
+        SetInstallDate(DateTime.Now.AddDays(-7).AddMinutes(1));
         Assert.Equal("Trial", _server.GetLicenseType());
-        SetTrialValue("InstallDate", DateTime.Now.AddDays(-7).AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        SetInstallDate(DateTime.Now.AddDays(-7).AddMinutes(-1));
         Assert.Equal("None", _server.GetLicenseType());
         WriteLicense(LicenseXml());
         Assert.Equal("Standard", _server.GetLicenseType());

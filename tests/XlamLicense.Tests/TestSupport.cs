@@ -30,6 +30,10 @@ public abstract class ProfileTest
             key.SetValue(name, value);
     }
 
+    /// <summary>InstallDate as LicenseValidator writes it.</summary>
+    protected static void SetInstallDate(DateTime when) =>
+        SetTrialValue("InstallDate", when.ToString("yyyy-MM-dd HH:mm:ss"));
+
     protected static string TrialValue(string name) =>
         Registry.CurrentUser.OpenSubKey(RegPath)?.GetValue(name)?.ToString();
 

@@ -8,9 +8,9 @@ public class ValidatorTests : ProfileTest
     [Fact]
     public void TrialLastsSevenDaysFromInstallDate()
     {
-        SetTrialValue("InstallDate", DateTime.Now.AddDays(-7).AddMinutes(1).ToString("yyyy-MM-dd HH:mm:ss"));
+        SetInstallDate(DateTime.Now.AddDays(-7).AddMinutes(1));
         Assert.True(new LicenseValidator().Validate());
-        SetTrialValue("InstallDate", DateTime.Now.AddDays(-7).AddMinutes(-1).ToString("yyyy-MM-dd HH:mm:ss"));
+        SetInstallDate(DateTime.Now.AddDays(-7).AddMinutes(-1));
         Assert.False(new LicenseValidator().Validate());
     }
 
