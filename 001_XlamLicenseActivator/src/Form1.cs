@@ -201,7 +201,7 @@ namespace XlamLicenseActivator
 
         private void btnUpload_Click(object sender, EventArgs e)
         {
-            OpenFileDialog openFileDialog = new OpenFileDialog();
+            using OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "License files (*.lic)|*.lic|All files (*.*)|*.*";
             openFileDialog.Title = "Выберите файл лицензии для загрузки.";
 
