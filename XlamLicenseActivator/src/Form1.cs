@@ -22,12 +22,10 @@ namespace XlamLicenseActivator
 
         private void Form1_Load(object sender, EventArgs e)
         {
-             // This hardware-derived code is shown so the user can send it when requesting a
-             // license file.
-             var key = XlamLicenseClient.Shared.GetHwid();
-            
-            txtRegistrationKey.Text = key;
-            
+            // This hardware-derived code is shown so the user can send it when requesting a
+            // license file.
+            txtRegistrationKey.Text = XlamLicenseClient.Shared.GetHwid();
+
             ValidateLicense();
 
             // Проверка наличия надстройки в папке надстроек
@@ -40,20 +38,20 @@ namespace XlamLicenseActivator
         /// </summary>
         private void CheckAndInstallAddin()
         {
-            // Путь к папке установки надстроек
-            string addinsDir = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+            // Путь к надстройке в папке установки надстроек
+            string addinPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                               @"\Microsoft\AddIns\" + _addinFileName;
 
             // Текущая директория
             string currentDir = Directory.GetCurrentDirectory();
 
-            bool installExists = File.Exists(addinsDir);
+            bool installExists = File.Exists(addinPath);
             string sourcePath = Path.Combine(currentDir, _addinFileName);
 
             if (!installExists && File.Exists(sourcePath))
             {
-                Directory.CreateDirectory(addinsDir.Substring(0, addinsDir.Length - _addinFileName.Length));
-                File.Copy(sourcePath, addinsDir);
+                Directory.CreateDirectory(addinPath.Substring(0, addinPath.Length - _addinFileName.Length));
+                File.Copy(sourcePath, addinPath);
             }
         }
 

@@ -39,9 +39,9 @@ namespace XlamLicenseClient
 
         public static bool RegisterComDll()
         {
-            string dllRegistryKey = @"XlamLicenseClient.comhost.dll";
+            string dllFileName = @"XlamLicenseClient.comhost.dll";
             string currentPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "";
-            string pathToDll = Path.Combine(currentPath, dllRegistryKey);
+            string pathToDll = Path.Combine(currentPath, dllFileName);
 
             return RegisterComDll(pathToDll);
         }
@@ -52,7 +52,7 @@ namespace XlamLicenseClient
         /// </summary>
         public static bool RegisterComDll(string pathToDll)
         {
-            string dllRegistryKey = @"XlamLicenseClient.comhost.dll";
+            string dllFileName = @"XlamLicenseClient.comhost.dll";
             pathToDll = null;
 
             // Ищем путь из тех же ключей, что и ваш основной Statistics_QCA
@@ -76,7 +76,7 @@ namespace XlamLicenseClient
                                 // Adds a trailing separator so the file name is not glued onto the
                                 // folder name.
                                 if (!dirPath.EndsWith("\\")) dirPath += "\\";
-                                pathToDll = dirPath + dllRegistryKey;
+                                pathToDll = dirPath + dllFileName;
                             }
                         }
                     }
@@ -88,7 +88,7 @@ namespace XlamLicenseClient
             if (string.IsNullOrEmpty(pathToDll))
             {
                 string currentPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) ?? "";
-                pathToDll = Path.Combine(currentPath, dllRegistryKey);
+                pathToDll = Path.Combine(currentPath, dllFileName);
             }
 
             return RegisterComDll(pathToDll);
